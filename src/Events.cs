@@ -1,4 +1,3 @@
-using GameCommon;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleDebug;
 
 public class GUI_Ingame : GUI_Base
 {
@@ -272,7 +271,7 @@ public class GUI_Ingame : GUI_Base
 		for (int i = 0; i < this.targetValueNeed.Length; i++)
 		{
 			targetValues[i] += (this.targetValueNeed[i] - targetValues[i]) * Gamelogic.DeltaTime * 10;
-			goalComponents[i].textNumber.SetText((targetValueTypes[i] == LevelData.LevelGoal.eType.Score ? "" : "x") + Mathf.RoundToInt(targetValues[i]) + "");
+			goalComponents[i].textNumber.SetText((targetValueTypes[i] == LevelData.LevelGoal.eType.CountTo ? "" : "x") + Mathf.RoundToInt(targetValues[i]) + "");
 		}
 
 		// The held number's preview follows the pointer, offset 75 units left and up so the finger
@@ -696,7 +695,7 @@ public class GUI_Ingame : GUI_Base
 	{
 		// At 3 moves or fewer, with the game not over, the moves particle effect signals low
 		// moves.
-		if (val <= 3 && Gamelogic.Instance.gameMode.GetGameOverState() == eGameOverState.None)
+		if (val <= 3 && Gamelogic.Instance.gameMode.GetGameOverState() == eGameOverState.none)
 		{
 			ptMoves.gameObject.SetActive(true);
 		}

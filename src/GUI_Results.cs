@@ -186,7 +186,7 @@ public class GUI_Results : GUI_Base
 	{
 		// The cooldown starts only when the video has finished, so a video that is not watched
 		// does not use up the daily power-up.
-		User.NextPowerupVideoTime = System.DateTime.Now.AddSeconds(GameDatas.DAY_TO_SECONDS);
+		User.NextPowerupVideoTime = System.DateTime.Now.AddSeconds(GameDatas.VIDEO_POWERUP_RECHARGE_TIME);
         yield return GUI2D.Instance.StartCoroutine(GUI2D.Instance.ShowPowerupRewardGUI(GameDatas.RESULT_VIDEO_REWARD_POWERUP));
     }
 

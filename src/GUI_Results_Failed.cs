@@ -170,7 +170,7 @@ public class GUI_Results_Failed : GUI_Base
 
 	private IEnumerator OnGetPowerUpVideoFinished()
 	{
-		User.NextPowerupVideoTime = System.DateTime.Now.AddSeconds(GameDatas.DAY_TO_SECONDS);
+		User.NextPowerupVideoTime = System.DateTime.Now.AddSeconds(GameDatas.VIDEO_POWERUP_RECHARGE_TIME);
         yield return GUI2D.Instance.StartCoroutine(GUI2D.Instance.ShowPowerupRewardGUI(GameDatas.RESULTFAILED_VIDEO_REWARD_POWERUP));
     }
 

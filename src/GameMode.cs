@@ -1993,7 +1993,7 @@ public class GameMode : MonoBehaviour
 				User.PlayWithoutWin = 0;
 			}
 			
-			if(levelData.mode == LevelData.eModeType.unlimited)
+			if(levelData.mode == LevelData.eModeType.general)
 			{
 				User.CompleteLevel(levelData.levelIdx, result.StarCount, result.Score, true);
 			}else if(levelData.mode == LevelData.eModeType.challenge)
@@ -2221,7 +2221,7 @@ public class GameMode : MonoBehaviour
 			AddScore(score);
 			gui.ShowScore(score, n.gameObject);
 			StartCoroutine(PlayBlastEffect(blastConnection));
-			yield return StartCoroutine(HandleConnection(blastConnection, eConnectionType.helper_blast_round));
+			yield return StartCoroutine(HandleConnection(conn, eConnectionType.helper_blast_round));
 			}
 		break;
 		
@@ -2312,7 +2312,7 @@ public class GameMode : MonoBehaviour
 			// The popup always shows 250, even when 1250 was added in the victory phase.
 			gui.ShowScore(250, n.gameObject);
 			StartCoroutine(PlayBlastEffect(blastConnection));
-			yield return StartCoroutine(HandleConnection(blastConnection, eConnectionType.helper_blast_line));
+			yield return StartCoroutine(HandleConnection(conn, eConnectionType.helper_blast_line));
 			}
 		break;
 		case Number.eSpecial.destructible_1:
@@ -2686,7 +2686,7 @@ public class GameMode : MonoBehaviour
 					}
 				}
 			}
-			if(moves == 3 && !User.TutorialFewMovesShown && !IsFinished() && levelData.mode == LevelData.eModeType.unlimited)
+			if(moves == 3 && !User.TutorialFewMovesShown && !IsFinished() && levelData.mode == LevelData.eModeType.general)
 			{
 				User.TutorialFewMovesShown = true;
 				NewContent nc = NewContent.GetNewContent(eNewContent.tutorial_moves);
@@ -2885,7 +2885,7 @@ public class GameMode : MonoBehaviour
 					actualTutorialFixConnection = cellList;
 				}
 				NewContent nc = NewContent.GetNewContent(eNewContent.tutorial_blaster);
-				if(nc != null && levelData.mode == LevelData.eModeType.unlimited)
+				if(nc != null && levelData.mode == LevelData.eModeType.general)
 				{
 					yield return new WaitForSeconds(0.2f);
 					EnableInput(n1 != null);

@@ -1072,7 +1072,7 @@ public class Gamelogic : MonoBehaviour {
         if (!User.IsNotificationEnabled)
             return;
 
-        float firstNotificationTime = User.GetRechargeCountdown();
+        float firstNotificationTime = (float)User.GetRechargeCountdown();
 
         // Number of half-hour recharge steps still needed after the one already counting down:
         // with 5 lives as the cap, 2 lives gives 5-2-1 = 2 extra steps, so the notice fires at

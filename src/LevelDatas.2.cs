@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 [System.Serializable]
-public class LevelDatas : MonoBehaviour
+public partial class LevelDatas : MonoBehaviour
 {
-	public static List <LevelData> levelDatas;
-	public static List <LevelData> levelDatasTemp;
 
     /// <summary>
     /// egy adott boost/elem eloszor hol tunt fel?

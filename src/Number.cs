@@ -637,7 +637,7 @@ public class Number : MonoBehaviour {
 			Gamelogic.Instance.StartCoroutine(Anim_Hide());
 			yield return StartCoroutine(Gamelogic.Instance.gameMode.Conn_OnSpecialItemUsed(this, eSpecial.blaster_hor));
 
-			if (Gamelogic.Instance.gameMode.GetGameOverState() == GameMode.eGameOverState.None)
+			if (Gamelogic.Instance.gameMode.GetGameOverState() == eGameOverState.none)
 			{
 				AchievementData.BlastersTriggered++;
 				PluginManager.social.ReportAchievement(eAchievement.TheEasyWayLvl1, AchievementData.BlastersTriggered / 20f * 100);
@@ -659,7 +659,7 @@ public class Number : MonoBehaviour {
 			Gamelogic.Instance.StartCoroutine(Anim_Hide());
 			yield return StartCoroutine(Gamelogic.Instance.gameMode.Conn_OnSpecialItemUsed(this, eSpecial.blaster_vert));
 
-			if (Gamelogic.Instance.gameMode.GetGameOverState() == GameMode.eGameOverState.None)
+			if (Gamelogic.Instance.gameMode.GetGameOverState() == eGameOverState.none)
 			{
 				AchievementData.BlastersTriggered++;
 				PluginManager.social.ReportAchievement(eAchievement.TheEasyWayLvl1, AchievementData.BlastersTriggered / 20f * 100);
@@ -681,7 +681,7 @@ public class Number : MonoBehaviour {
 			Gamelogic.Instance.StartCoroutine(Anim_Hide());
 			yield return StartCoroutine(Gamelogic.Instance.gameMode.Conn_OnSpecialItemUsed(this, eSpecial.blaster_round));
 
-			if (Gamelogic.Instance.gameMode.GetGameOverState() == GameMode.eGameOverState.None)
+			if (Gamelogic.Instance.gameMode.GetGameOverState() == eGameOverState.none)
 			{
 				AchievementData.BlastersTriggered++;
 				PluginManager.social.ReportAchievement(eAchievement.TheEasyWayLvl1, AchievementData.BlastersTriggered / 20f * 100);

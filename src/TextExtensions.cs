@@ -15,7 +15,7 @@ public static class TextExtensions
     }
 
 
-    public static void SetText(this TextMesh label, string text, float maxSize, int width, int height)
+    public static void SetText(this TextMesh label, string text, float maxSize, int width, int height = int.MaxValue)
     {
         label.SetText(text);
 

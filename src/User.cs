@@ -266,7 +266,7 @@ public class User
 		
 		Hashtable data = null;
 
-		string cipherUnity = RC4.Decrypt("",  cipherTextUnity);
+		string cipherUnity = RC4.Decrypt("ENCRYPTION_KEY_PLACEHOLDER",  cipherTextUnity);
 		System.Object obj  = MiniJSON.JsonDecode(cipherUnity); 
         data = obj as Hashtable;				
 			
@@ -315,7 +315,7 @@ public class User
 		}
 		
 		Hashtable data = null;
-		string cipherUnity = RC4.Decrypt("",  s_data);
+		string cipherUnity = RC4.Decrypt("ENCRYPTION_KEY_PLACEHOLDER",  s_data);
 		System.Object obj  = MiniJSON.JsonDecode( cipherUnity ); 
         data = obj as Hashtable;				
 			
