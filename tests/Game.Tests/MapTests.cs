@@ -8,8 +8,8 @@ public class MapTests
 		using (GameSession game = new GameSession())
 		{
 			string screen = game.Do("wait 2", "show");
-			Assert.Contains("[GUI_MainMenu]", screen);
-			Assert.Contains("map: 1:@ 2:- 3:-", screen);
+			Assert.True(screen.Contains("[GUI_MainMenu]"), screen);
+			Assert.True(screen.Contains("map: 1:@ 2:- 3:-"), screen);
 			Assert.Contains("15:- lock_01:locked 16:-", screen);
 			Assert.Contains("textLives=\"5\"", screen);
 			Assert.Contains("Pythagoras", screen);
