@@ -128,6 +128,14 @@ public sealed class GameSession : IDisposable
 		return "drag " + string.Join(" ", chain.Select(n => n.cell.i + "," + n.cell.j));
 	}
 
+	/// <summary>Plays the longest chains it finds until the level is over, then waits for its end.</summary>
+	public string Win()
+	{
+		while (Mode != null && Mode.IsInited() && Mode.GetMoves() > 0)
+			Play(FindChain(4) ?? FindChain(3) ?? FindChain(2));
+		return Do("wait 12", "show");
+	}
+
 	/// <summary>Drags the chain and lets the move play out.</summary>
 	public string Play(IEnumerable<Number> chain, float seconds = 3)
 	{
