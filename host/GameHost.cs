@@ -122,10 +122,16 @@ public class GameHost
 		Engine.Frame();
 	}
 
+	/// <summary>
+	/// The interface's objects, the topmost screen first: popups stack toward the camera.
+	/// </summary>
 	static IEnumerable<GameObject> ActiveObjects()
 	{
 		GUI2D gui = GUI2D.Instance;
-		return gui == null ? Enumerable.Empty<GameObject>() : Descendants(gui.transform).Select(t => t.gameObject).Where(go => go.activeInHierarchy);
+		if (gui == null)
+			return Enumerable.Empty<GameObject>();
+		IEnumerable<Transform> screens = Enumerable.Range(0, gui.transform.childCount).Select(gui.transform.GetChild).OrderBy(t => t.position.z);
+		return screens.SelectMany(Descendants).Select(t => t.gameObject).Where(go => go.activeInHierarchy);
 	}
 
 	static IEnumerable<Transform> Descendants(Transform t)
