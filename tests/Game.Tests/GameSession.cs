@@ -29,6 +29,7 @@ public sealed class GameSession : IDisposable
 		ResetStatic(typeof(SA_Singleton<SoundManager>), "applicationIsQuitting", false);
 		ResetStatic(typeof(SA_Singleton<NumberPool>), "applicationIsQuitting", false);
 		Gamelogic.LastVideoAction = null;
+		User.SessionPlayCount = 0;
 		UnityEngine.Random.seed = seed;
 		Console.SetOut(output);
 		PluginManager.core = null;
