@@ -1622,6 +1622,7 @@ public class GUI_Ingame : GUI_Base
 
 						if (User.TutorialHammerShown == false)
 						{
+							User.TutorialHammerShown = true;
 							NewContent nc = NewContent.GetNewContent(eNewContent.powerup_hammer);
 							if (nc != null && NewContent.IsNewContentOnLevel(nc.ID, ld))
 							{
@@ -1642,8 +1643,6 @@ public class GUI_Ingame : GUI_Base
 					}
 					else
 					{
-						// The flag is set on the first later move, not at move 0, so restarting at
-						// move 0 shows the tutorial again.
 						User.TutorialHammerShown = true;
 					}
 					break;

@@ -122,6 +122,18 @@ public class BoardTests
 		}
 		using (GameSession game = new GameSession())
 		{
+			game.StartLevel("anu_tut_powerupHammer");
+			game.Do("wait 2", "tap btnPowerupHammer", "wait 1", "drag 1,1", "wait 1");
+			Assert.Equal(4, User.PowerUp_HammerCount);
+			game.Do("drag 2,3", "wait 4");
+			Assert.Equal(3, User.PowerUp_HammerCount);
+			Assert.DoesNotContain("[GUI_TutorialSimplePopup]", game.Show());
+			int moves = game.Mode.GetMoves();
+			game.Play(game.FindChain(2));
+			Assert.Equal(moves - 1, game.Mode.GetMoves());
+		}
+		using (GameSession game = new GameSession())
+		{
 			game.StartLevel("anu_16");
 			game.Do("tap btnPowerupHammer", "tap btnPowerupHammer", "wait 1");
 			Assert.False(game.Mode.isHammering);
