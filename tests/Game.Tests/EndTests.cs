@@ -41,8 +41,7 @@ public class EndTests
 		using (GameSession game = new GameSession())
 		{
 			game.StartLevel("anu_16");
-			game.Mode.AddMoves(1 - game.Mode.GetMoves());
-			game.Play(game.FindChain(2));
+			game.PlayLastMove();
 			string popup = game.Do("wait 1", "show");
 			Assert.Contains("[GUI_NoMoreMoves]", popup);
 			Assert.Contains("Watch a video for 2 more moves.", popup);
@@ -61,8 +60,7 @@ public class EndTests
 		using (GameSession game = new GameSession())
 		{
 			game.StartLevel("anu_16");
-			game.Mode.AddMoves(1 - game.Mode.GetMoves());
-			game.Play(game.FindChain(2));
+			game.PlayLastMove();
 			Assert.Contains("[GUI_NoMoreMoves]", game.Do("wait 5", "show"));
 			Assert.Contains("[GUI_Results_Failed]", game.Do("wait 8", "show"));
 		}
@@ -74,8 +72,7 @@ public class EndTests
 		using (GameSession game = new GameSession())
 		{
 			game.StartLevel("anu_16");
-			game.Mode.AddMoves(1 - game.Mode.GetMoves());
-			game.Play(game.FindChain(2));
+			game.PlayLastMove();
 			string failed = game.Do("wait 1", "tap btnFinish", "wait 5", "show");
 			Assert.Contains("textFailed=\"LEVEL FAILED\"", failed);
 			Assert.Contains("textHint=", failed);
@@ -83,8 +80,7 @@ public class EndTests
 
 			Assert.Contains("[GUI_Ingame_Start]", game.Do("tap btnRestart", "wait 2", "show"));
 			Assert.Contains("(anu_16): moves", game.Do("tap btnStart", "wait 4", "show"));
-			game.Mode.AddMoves(1 - game.Mode.GetMoves());
-			game.Play(game.FindChain(2));
+			game.PlayLastMove();
 			game.Do("wait 1", "tap btnFinish", "wait 5");
 			Assert.Equal(3, User.Lives);
 			string map = game.Do("tap btnClose", "wait 3", "show");

@@ -137,6 +137,13 @@ public sealed class GameSession : IDisposable
 		return Do("wait 12", "show");
 	}
 
+	/// <summary>Leaves one move and plays it, so the level runs out of moves.</summary>
+	public void PlayLastMove()
+	{
+		Mode.AddMoves(1 - Mode.GetMoves());
+		Play(FindChain(2));
+	}
+
 	/// <summary>Drags the chain and lets the move play out.</summary>
 	public string Play(IEnumerable<Number> chain, float seconds = 3)
 	{

@@ -59,8 +59,7 @@ public class MapJourneyTests
 		using (GameSession game = new GameSession())
 		{
 			game.StartLevel("anu_16");
-			game.Mode.AddMoves(1 - game.Mode.GetMoves());
-			game.Play(game.FindChain(2));
+			game.PlayLastMove();
 			game.Do("wait 1", "tap btnFinish", "wait 5");
 			int before = User.PowerUp_ShuffleCount + User.PowerUp_HammerCount + User.PowerUp_JokerCount;
 			string reward = game.Do("tap btnVideoPowerup", "wait 2", "show");

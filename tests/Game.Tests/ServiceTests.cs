@@ -112,9 +112,8 @@ public class ServiceTests
 			game.Do("tap btnHammer", "wait 2");
 			Assert.Equal(GameDatas.USER_STARTER_POWERUP_HAMMER + 5, User.PowerUp_HammerCount);
 
-			game.Mode.AddMoves(1 - game.Mode.GetMoves());
 			game.Mode.ReviveCount = 1;
-			game.Play(game.FindChain(2));
+			game.PlayLastMove();
 			PluginManager.iap.PayNextPurchaseForTest(eIAP.outOfMoves);
 			Assert.Contains("[GUI_RewardMore]", game.Do("wait 1", "tap btnIAP", "wait 4", "show"));
 			game.Do("tap btnGet", "wait 2");
