@@ -55,7 +55,7 @@ public class GameHost
 		if (Application.quitRequested)
 			Quit = true;
 		if (Quit)
-			Engine.SendToAll("OnApplicationQuit");
+			Engine.Quit();
 	}
 
 	void Tap(string name, int k)

@@ -1,7 +1,8 @@
 using System;
 
 /// <summary>
-/// dotnet run --project host: loads the game and reads commands from standard input, one a line.
+/// dotnet run --project host: loads the game and reads commands from standard input, one a line;
+/// the end of the input quits the game as quit does.
 /// </summary>
 public static class Program
 {
@@ -15,6 +16,8 @@ public static class Program
 		{
 			host.Execute(line);
 		}
+		if (!host.Quit)
+			host.Execute("quit");
 		return 0;
 	}
 }

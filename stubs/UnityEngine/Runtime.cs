@@ -110,12 +110,11 @@ namespace UnityEngine
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
 		public static string persistentDataPath { get { return PlayerPrefs.Folder; } }
 		public static bool quitRequested { get; private set; }
-		public static readonly List<string> openedUrls = new List<string>();
 
 		public static void Quit() { quitRequested = true; Console.WriteLine("[app] quit"); }
-		public static void OpenURL(string url) { openedUrls.Add(url); Console.WriteLine("[app] open url " + url); }
+		public static void OpenURL(string url) { Console.WriteLine("[app] open url " + url); }
 		public static void CaptureScreenshot(string path) { Console.WriteLine("[app] screenshot " + path); }
-		internal static void Reset() { quitRequested = false; openedUrls.Clear(); }
+		internal static void Reset() { quitRequested = false; }
 	}
 
 	/// <summary>Kept in playerprefs.json in the data folder (GAME_DATA_DIR, else ~/.numbers-game).</summary>
