@@ -1856,6 +1856,12 @@ public class GameMode : MonoBehaviour
 			gui.animJokerActivate.Play("PowerUpDeactivate_3");
 			User.PowerUp_JokerCount--;
 		}
+		// Shuffle and hammer change the board, so the hint is picked anew on the board they leave.
+		if((isShuffling || isHammering) && randomHighlightedNumber != null)
+		{
+			randomHighlightedNumber.Highlight(false);
+			randomHighlightedNumber = null;
+		}
 		
 		AchievementData.UsedHelpers++;
 		PluginManager.social.ReportAchievement(eAchievement.LittleHelp, AchievementData.UsedHelpers / 5.0f * 100.0f);

@@ -44,6 +44,8 @@ public static class GameScene
 		GUI_Ingame_Start start = gui.p_guiIngameStart;
 		Nest(start.btnStart, start.goStart);
 		Nest(start.btnPowerupPack, start.goPowerups);
+		Nest(start.textPowerupTitle.transform, start.goPowerups);
+		Nest(start.textPowerupDiscount.transform, start.goPowerups);
 		gui.p_guiIngameStart.goStars = Stars(gui.p_guiIngameStart, 3);
 		gui.p_guiIngameStart.goalComponents = Children<GUI_GoalComponent>(gui.p_guiIngameStart, "goalComponent", 5);
 
@@ -51,8 +53,13 @@ public static class GameScene
 		Nest(results.btnRestart, results.goRestart);
 		Nest(results.btnContinue, results.goContinue);
 		Nest(results.btnRate, results.goRate);
+		Nest(results.textRate.transform, results.goRate);
 		Nest(results.btnLike, results.goLike);
+		Nest(results.textLike.transform, results.goLike);
 		Nest(results.btnVideoPowerup, results.goVideoPowerup);
+		Nest(results.textVideoPowerupTitle.transform, results.goVideoPowerup);
+		Nest(results.textVideoPowerupRemainingTitle.transform, results.goVideoPowerupLock);
+		Nest(results.textVideoPowerupRemainingTime.transform, results.goVideoPowerupLock);
 		Nest(results.goVideoPowerup.transform, results.goPowerups);
 		Nest(results.goVideoPowerupLock.transform, results.goPowerups);
 		gui.p_guiResults.goStars = Stars(gui.p_guiResults, 3);
@@ -62,16 +69,28 @@ public static class GameScene
 		GUI_Results_Failed failed = gui.p_guiResultsFailed;
 		Nest(failed.btnRestart, failed.goRestart);
 		Nest(failed.btnVideoPowerup, failed.goVideoPowerup);
+		Nest(failed.textVideoPowerupTitle.transform, failed.goVideoPowerup);
+		Nest(failed.textVideoPowerupRemainingTitle.transform, failed.goVideoPowerupLock);
+		Nest(failed.textVideoPowerupRemainingTime.transform, failed.goVideoPowerupLock);
 		Nest(failed.goVideoPowerup.transform, failed.goPowerups);
 		Nest(failed.goVideoPowerupLock.transform, failed.goPowerups);
 		gui.p_guiResultsFailed.goLives = Lives(gui.p_guiResultsFailed, 5);
 		gui.p_guiConfirmRestart.goLives = Lives(gui.p_guiConfirmRestart, 5);
 		Nest(gui.p_guiConfirmRestart.btnRestart, gui.p_guiConfirmRestart.goRestart);
 		Nest(gui.p_guiNoMoreMoves.btnIAP, gui.p_guiNoMoreMoves.goIAP);
+		Nest(gui.p_guiNoMoreMoves.textIAPReward.transform, gui.p_guiNoMoreMoves.goIAP);
+		Nest(gui.p_guiNoMoreMoves.textIAPValue.transform, gui.p_guiNoMoreMoves.goIAP);
 		Nest(gui.p_guiNoMoreMoves.btnVideo, gui.p_guiNoMoreMoves.goVideo);
+		Nest(gui.p_guiNoMoreMoves.textVideoReward.transform, gui.p_guiNoMoreMoves.goVideo);
+		Nest(gui.p_guiNoMoreMoves.textVideoValue.transform, gui.p_guiNoMoreMoves.goVideo);
 		Nest(gui.p_guiOptions.btnLike, gui.p_guiOptions.goLike);
+		Nest(gui.p_guiOptions.textLikeTitle.transform, gui.p_guiOptions.goLike);
 		Nest(gui.p_guiOptions.btnFacebookLogin, gui.p_guiOptions.goFacebookLogin);
+		Nest(gui.p_guiOptions.textFBLoginTitle.transform, gui.p_guiOptions.goFacebookLogin);
 		Nest(gui.p_guiUnlockLevels.btnVideo, gui.p_guiUnlockLevels.goVideo);
+		Nest(gui.p_guiUnlockLevels.textVideoReward.transform, gui.p_guiUnlockLevels.goVideo);
+		Nest(gui.p_guiUnlockLevels.textVideoValue.transform, gui.p_guiUnlockLevels.goVideo);
+		Nest(gui.p_guiUnlockLevels.iconVideo.transform, gui.p_guiUnlockLevels.goVideo);
 		Nest(gui.p_guiRewardMore.btnGet, gui.p_guiRewardMore.goBtnGet);
 		Nest(gui.p_guiReward.btnGet, gui.p_guiReward.goGet);
 		Nest(gui.p_guiTutorialPopup.btnOk, gui.p_guiTutorialPopup.goBtnOk);
@@ -136,7 +155,7 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// Puts a button inside the object that shows and hides it.
+	/// Puts a button, or a text or icon of its part, inside the object that shows and hides it.
 	/// </summary>
 	static void Nest(Transform child, GameObject holder)
 	{

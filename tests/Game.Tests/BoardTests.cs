@@ -94,9 +94,9 @@ public class BoardTests
 	[Fact]
 	public void NoMoveLeftShufflesTheBoardAndAnIdlePlayerGetsAHint()
 	{
-		using (GameSession game = new GameSession())
+		using (GameSession game = new GameSession(seed: 12))
 		{
-			game.StartLevel("anu_16");
+			game.StartLevel("anu_3x3");
 			foreach (Number n in game.Mode.table.numbers)
 				n.Set(1);
 			game.Mode.CheckForAutoShuffle();
@@ -106,8 +106,13 @@ public class BoardTests
 
 			FieldInfo highlight = typeof(Number).GetField("highlightingEffect", BindingFlags.Instance | BindingFlags.NonPublic);
 			Assert.DoesNotContain(game.Mode.table.numbers.Cast<Number>(), n => (float)highlight.GetValue(n) >= 0);
-			game.Do("wait " + (GameDatas.TimeToHighlightingNumber(game.Mode.GetLevelData().levelIdx) + 1));
+			string idle = "wait " + (GameDatas.TimeToHighlightingNumber(game.Mode.GetLevelData().levelIdx) + 1);
+			game.Do(idle);
 			Assert.Single(game.Mode.table.numbers.Cast<Number>(), n => (float)highlight.GetValue(n) >= 0);
+
+			game.Do("tap btnPowerupShuffle", "drag 0,0", "wait 3", idle);
+			Number lit = game.Mode.table.numbers.Cast<Number>().Single(n => (float)highlight.GetValue(n) >= 0);
+			Assert.Contains(game.Mode.table.numbers.Cast<Number>(), n => Mathf.Abs(n.cell.i - lit.cell.i) <= 1 && Mathf.Abs(n.cell.j - lit.cell.j) <= 1 && Mathf.Abs(n.numValue - lit.numValue) == 1);
 		}
 	}
 

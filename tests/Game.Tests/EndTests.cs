@@ -45,6 +45,7 @@ public class EndTests
 			string popup = game.Do("wait 1", "show");
 			Assert.Contains("[GUI_NoMoreMoves]", popup);
 			Assert.Contains("Watch a video for 2 more moves.", popup);
+			Assert.DoesNotContain("textIAPReward", popup);
 			Assert.Contains("[ads] video ad played", game.Do("tap btnVideo", "wait 2"));
 			Assert.Equal(2, game.Mode.GetMoves());
 

@@ -16,6 +16,7 @@ public class PlayTests
 			Assert.Contains("textLevel=\"LEVEL 2\"", popup);
 			Assert.Contains("Collect 30 points of numbers. You have 12 moves.", popup);
 			Assert.Contains("btnStart", popup);
+			Assert.DoesNotContain("textPowerupTitle", popup);
 
 			string map = game.Do("tap btnClose", "wait 2", "show");
 			Assert.DoesNotContain("[GUI_Ingame_Start]", map);
