@@ -113,7 +113,7 @@ public class BlasterVisual : MonoBehaviour
     {
         // The horizontal index i is bounded by dimensions.y, so the table's dimensions are stored
         // with x and y swapped relative to i and j.
-        for (int i = x + 1; i < t.size.dimensions.y; i++)
+        for (int i = x + 1; i < t.size.dimensions.y && !stopHighlightLoop; i++)
         {
             Number num = t.GetNumber(i, y);
 
@@ -125,7 +125,7 @@ public class BlasterVisual : MonoBehaviour
 
     IEnumerator HorizontalLeftHighlight(int x, int y, Table t)
     {
-        for (int i = x - 1; i >= 0; i--)
+        for (int i = x - 1; i >= 0 && !stopHighlightLoop; i--)
         {
             Number num = t.GetNumber(i, y);
 
@@ -159,7 +159,7 @@ public class BlasterVisual : MonoBehaviour
     IEnumerator VerticalUpHighlight(int x, int y, Table t)
     {
         // The vertical index is bounded by dimensions.x, the mirror of the horizontal case.
-        for (int i = y + 1; i < t.size.dimensions.x; i++)
+        for (int i = y + 1; i < t.size.dimensions.x && !stopHighlightLoop; i++)
         {
             Number num = t.GetNumber(x, i);
 
@@ -170,7 +170,7 @@ public class BlasterVisual : MonoBehaviour
 
     IEnumerator VerticalDownHighlight(int x, int y, Table t)
     {
-        for (int i = y - 1; i >= 0; i--)
+        for (int i = y - 1; i >= 0 && !stopHighlightLoop; i--)
         {
             Number num = t.GetNumber(x, i);
 
@@ -281,8 +281,7 @@ public class BlasterVisual : MonoBehaviour
 
     public void StopSelectEffect(CellIndex c)
     {
-        // Only stops loops that have not yet passed their check; highlights already sweeping
-        // continue to the edge.
+        // Sweeps already running stop at their next step.
         stopHighlightLoop = true;
     }
 

@@ -48,12 +48,12 @@ public class ColorSwitcher : MonoBehaviour {
 	
 	
     /// <summary>
-    /// Always returns scheme 0, whatever SetUIScheme chose. Throws if the array is empty.
+    /// Returns the scheme SetUIScheme chose last, scheme 0 before any. Throws if the array is empty.
     /// </summary>
     public ColorScheme GetCurrentUIColorScheme()
     {
 		
-        return UIColorSchemes[0];
+        return UIColorSchemes[currentUIScheme];
     }
 
     public ColorScheme GetCurrentUITextColorScheme()

@@ -201,7 +201,7 @@ public class GUI_Base : MonoBehaviour
 		if(anim != null)
 		{
 			anim.Play("GUI_Popup_Hide");
-			yield return new WaitForSeconds(anim.clip.length);
+			yield return new WaitForSeconds(anim.GetClip("GUI_Popup_Hide").length);
 		}
 		
 		actualZ += 20f;

@@ -34,13 +34,16 @@ public class GUI_BuyPowerUp : GUI_Base
 	{
 		base.Update();
 
-		if(GUI2D.Instance.tappedObject != null)
+		if(GUI2D.Instance.tappedObject != null && inputEnabled)
 		{
 			// A tap on the input eater around the panel closes the popup just like the close
 			// button.
 			if(GUI2D.Instance.tappedObject == btnClose || GUI2D.Instance.tappedObject == btnInputEater)
 			{
 				SoundManager.Instance.Play(SoundManager.eSfx.Tap);
+
+				// Disabled at once so a second tap during the hide cannot start the close again.
+				inputEnabled = false;
 
 				if(OnCloseAction != null)
 				{
@@ -83,6 +86,8 @@ public class GUI_BuyPowerUp : GUI_Base
 
 	public IEnumerator Show()
 	{
+		inputEnabled = true;
+
 		gameObject.SetActive(true);
 		// Parked far off-screen until base.Show places it, so the first visible frame already has
 		// the final text.

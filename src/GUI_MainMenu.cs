@@ -101,7 +101,7 @@ public class GUI_MainMenu : GUI_Base {
 				// stretches it to span the gap. For a 512-unit gap the Y scale is 2.
 				guiLevelConnection.transform.localScale = new Vector3(0.05f, dif.magnitude / 256, 1);
 				guiLevelConnection.SetEpisodeid(LevelDatas.levelDatas[i].episodeId);
-				guiLevelConnection.Set(User.IsLevelCompleted(i));
+				guiLevelConnection.Set(User.IsLevelCompleted(i-1));
 				levelConnections.Add(guiLevelConnection);
 			}
 			
@@ -303,7 +303,6 @@ public class GUI_MainMenu : GUI_Base {
 			if (i>0 && levelConnections.Count > i-1 && levelConnections.Count > 0) {
 				GUI_Level_Connection guiLevelConnection = levelConnections[i-1];
 				// Connection i-1 is coloured by whether level i-1, its lower end, is completed.
-				// Start instead uses level i.
 				guiLevelConnection.Set(User.IsLevelCompleted(i-1));
 			}
 		}
@@ -606,19 +605,21 @@ public class GUI_MainMenu : GUI_Base {
 			}
 			
 			// Scores beyond the existing widgets create new widgets. Widgets beyond the score
-			// count are destroyed but stay in the list.
+			// count are destroyed and dropped from the list.
 			for (;i<scores.Count;i++) {
 				RefreshFriend(i, (int)scores[i].score, scores[i].friend);
 			}
 			
 			
-			for (;i<guiFriends.Count; i++) {
-				Destroy(guiFriends[i].gameObject);
+			for (int k=i; k<guiFriends.Count; k++) {
+				Destroy(guiFriends[k].gameObject);
 			}
+			guiFriends.RemoveRange(i, guiFriends.Count - i);
 		} else {
 			for (int i=0; i<guiFriends.Count; i++) {
 				Destroy(guiFriends[i].gameObject);
 			}
+			guiFriends.Clear();
 		}
 	}
 

@@ -820,14 +820,13 @@ public class GameMode : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Counts cells that are not walls, obstacles or apples. The row loop stops at size.y-1, so the
-	/// last row is not counted.
+	/// Counts cells that are not walls, obstacles or apples.
 	/// </summary>
 	int GetPlayableNumberCount()
 	{
 		int cnt = 0;
 		Number n;
-		for(int i=0;i < table.size.dimensions.y-1;i++) 
+		for(int i=0;i < table.size.dimensions.y;i++) 
 		{
 			for(int j=0;j < table.size.dimensions.x;j++) 
 			{
@@ -1050,14 +1049,14 @@ public class GameMode : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Resets the weights to uniform over maxNumber-minNumber+1 values. The array is created once
-	/// per GameMode and reused, so a later level with a wider range would index past it.
+	/// Resets the weights to uniform over maxNumber-minNumber+1 values. The array is reused and
+	/// made anew only when a level's range is wider than it.
 	/// </summary>
 	void SetNumbersBalancing(bool b)
 	{
 		needBalanceNumbers = b;
 		int nc = levelData.maxNumber - levelData.minNumber + 1;
-		if(numberWeights == null)
+		if(numberWeights == null || numberWeights.Length < nc)
 		{
 			numberWeights = new float[nc];
 		}
@@ -1873,7 +1872,7 @@ public class GameMode : MonoBehaviour
 		// reported as the joker type.
 		analParams.Add("Type", isShuffling ? "SHUFFLE" : isHammering ? "HAMMER" : "LINKER");
 		
-		analParams.Add("Remaining", User.PowerUp_HammerCount.ToString());
+		analParams.Add("Remaining", (isShuffling ? User.PowerUp_ShuffleCount : isHammering ? User.PowerUp_HammerCount : User.PowerUp_JokerCount).ToString());
 		analParams.Add("Level", levelData.levelMapId.ToString());
 		analParams.Add("ReaminingMoves", (levelData.moves - moves).ToString());
 		PluginManager.analytics.TrackEvent(eEvent.PowerupUsed, analParams);
@@ -1947,7 +1946,7 @@ public class GameMode : MonoBehaviour
 		{
 			Dictionary<string, string> analParams = new Dictionary<string, string>();
 			analParams.Add("Level", levelData.levelMapId.ToString());
-			analParams.Add("RemainingMoves", (levelData.moves - moves).ToString());
+			analParams.Add("RemainingMoves", movesRemaining.ToString());
 			analParams.Add("Score", score.ToString());
 			analParams.Add("Loops", numLoops.ToString());
 			analParams.Add("LivesUsed", User.Get_DEBUG_LevelPlayCounts(levelData.name).ToString());
@@ -2315,8 +2314,7 @@ public class GameMode : MonoBehaviour
 			{
 				AddScore(250);	
 			}
-			// The popup always shows 250, even when 1250 was added in the victory phase.
-			gui.ShowScore(250, n.gameObject);
+			gui.ShowScore(gameOverState == eGameOverState.success ? 1250 : 250, n.gameObject);
 			StartCoroutine(PlayBlastEffect(blastConnection));
 			yield return StartCoroutine(HandleConnection(conn, eConnectionType.helper_blast_line));
 			}
@@ -2498,7 +2496,7 @@ public class GameMode : MonoBehaviour
 		{
 			for(int j=0;j < table.size.dimensions.x;j++) 
 			{
-				n = table.numbers[i, j];
+				Number n = table.numbers[i, j];
 				if(n.special != Number.eSpecial.none)
 				{
 					if(n.HasSpecial(Number.eSpecial.bomb))
@@ -2759,8 +2757,8 @@ public class GameMode : MonoBehaviour
 
 	/// <summary>
 	/// Awards blasters by the length of the last normal chain: 6+ gives a line blaster, 9+ adds a
-	/// round one, 12+ adds a cross, all on distinct random plain cells. Challenge boards use only
-	/// cells in the visible stretch. Never on level index 0.
+	/// round one, 12+ adds a cross, all on distinct random plain cells while any is left. Challenge
+	/// boards use only cells in the visible stretch. Never on level index 0.
 	/// </summary>
 	IEnumerator Conn_CreateBlasters(int connectionLength)
 	{
@@ -2804,9 +2802,8 @@ public class GameMode : MonoBehaviour
 			gui.AddIngameMessage(GUI_IngameMessage.eType.medium_chain);	
 		}
 		
-		if(connectionLength >= 12)
+		if(connectionLength >= 12 && goodNumbersToHelper.Count > 0)
 		{
-				// Index into an empty list would fail if no plain cell exists in range.
 				int idx = Random.Range(0, goodNumbersToHelper.Count);
 			gui.ShowBlasterBirth(goodNumbersToHelper[idx].transform.position, 2, 0);
 			goodNumbersToHelper[idx].CreateBlasterChargeEffect();
@@ -2821,7 +2818,7 @@ public class GameMode : MonoBehaviour
 			gui.SetConnectionLength(0, 2);
 		}
 		
-		if(connectionLength >= 9)
+		if(connectionLength >= 9 && goodNumbersToHelper.Count > 0)
 		{
 			int idx = Random.Range(0, goodNumbersToHelper.Count);
 			gui.ShowBlasterBirth(goodNumbersToHelper[idx].transform.position, 1, 0);
@@ -2837,7 +2834,7 @@ public class GameMode : MonoBehaviour
 			gui.SetConnectionLength(0, 1);
 		}
 		
-		if(connectionLength >= 6)
+		if(connectionLength >= 6 && goodNumbersToHelper.Count > 0)
 		{
 			int idx = Random.Range(0, goodNumbersToHelper.Count);
 			gui.ShowBlasterBirth(goodNumbersToHelper[idx].transform.position, 0, 0);
@@ -2935,6 +2932,7 @@ public class GameMode : MonoBehaviour
 					if(availableNumbers.Count > 0)
 					{
 						Number n = availableNumbers[Random.Range(0, availableNumbers.Count)];
+						availableNumbers.Remove(n);
 						item.countGenerate--;
 						n.Set(n.numValue, Number.eSpecial.bomb, 0);
 						n.specialVisual_Bomb.PlayBornAnim();
@@ -3535,8 +3533,8 @@ public class GameMode : MonoBehaviour
 			if(inited)
 			{
 				int numCount = GetPlayableNumberCount();
-				// With two or fewer playable cells (counted without the last column) and no pair
-				// left, the round fails instead of shuffling forever.
+				// With two or fewer playable cells and no pair left, the round fails instead of
+				// shuffling forever.
 				if(numCount <= 2 && !HasAvailableConnection() && gameOverState == eGameOverState.none)
 				{
 					gameOverState = eGameOverState.fail_no_available_connections;

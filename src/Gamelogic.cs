@@ -186,15 +186,15 @@ public class Gamelogic : MonoBehaviour {
         CacheGetFreePowerupAd();
     }
 
-    /// <summary>
-    /// Restore-purchase handlers and OnCloudDataArrived are left subscribed here.
-    /// </summary>
     void OnDestroy()
     {
         PluginManager.iap.OnPurchaseStarted -= OnIAPPurchaseStarted;
         PluginManager.iap.OnPurchaseSuccess -= OnIAPPurchasedGeneral;
         PluginManager.iap.OnPurchaseCancelled -= OnPurchaseCancelledGeneral;
         PluginManager.iap.OnPurchaseFailed -= OnPurchaseFailedGeneral;
+        PluginManager.iap.OnRestorePurchasesStarted -= OnRestorePurchasesStarted;
+        PluginManager.iap.OnRestorePurchasesFailed -= OnRestorePurchasesFailed;
+        PluginManager.iap.OnRestorePurchasesSuccess -= OnRestorePurchasesSuccess;
         PluginManager.iap.OnProductsSet -= OnIAPProductsSet;
 
         PluginManager.ads.OnVideoFinished -= OnVideoFinished;
@@ -206,6 +206,9 @@ public class Gamelogic : MonoBehaviour {
         PluginManager.social.OnLoadFriendsFailed -= OnLoadFriendsFailed;
         PluginManager.social.OnLoggedIn -= OnLoggedIn;
         PluginManager.social.OnLogInFailed -= OnLogInFailed;
+        PluginManager.social.OnMyScoreArrived -= OnMyScoreArrived;
+
+        PluginManager.core.OnCloudDataArrived -= OnCloudDataArrived;
     }
 
     void OnApplicationFocus(bool focus)
@@ -1171,13 +1174,16 @@ public class Gamelogic : MonoBehaviour {
     {
         if (!isMakingShots) return;
 
-        // Locked levels are skipped. The loop stops on the first unlocked level, or when
-        // GetLevelData returns null past the last level.
+        // Locked levels are skipped. The loop stops on the first unlocked level; past the last
+        // level the capture ends.
         while(true)
         {
             LevelData ld = LevelDatas.GetLevelData(actualShotLevel);
             if (ld == null)
-                break;
+            {
+                isMakingShots = false;
+                return;
+            }
             else if (ld.isLockedLevelData)
                 ++actualShotLevel;
             else

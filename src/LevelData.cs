@@ -66,7 +66,7 @@ public class LevelData
 		
 		public object Clone()
 		{
-			return new StartTableData(this.value, this.special, 0);
+			return new StartTableData(this.value, this.special, this.specVal0);
 		}
 
 		public int value;

@@ -45,8 +45,7 @@ public class Language
 	
 	
 	/// <summary>
-	/// Duplicate keys keep the first entry. Calling Init again throws while preloading pictures,
-	/// because textures.Add would repeat existing keys.
+	/// Duplicate keys keep the first entry. Calling Init again loads the pictures anew.
 	/// </summary>
 	public void Init(){
 		foreach(Word w in this.dictionary){
@@ -57,7 +56,7 @@ public class Language
 				if(w.isPic){
 					// Picture words load from Resources at "<language>/<val>".
 					Texture2D t = (Texture2D)Resources.Load(language.ToString() + "/" + w.val,typeof(Texture2D));
-					textures.Add(w.key,t);
+					textures[w.key] = t;
 				}
 			}
 		}

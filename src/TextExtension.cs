@@ -41,8 +41,7 @@ public class TextExtension:MonoBehaviour {
 					ts.rectTransform.anchorMin = originalText.rectTransform.anchorMin;
 					ts.rectTransform.anchorMax = originalText.rectTransform.anchorMax;
 					
-					// Copies the original's colour, not borderColor.
-					ts.color = originalText.color;
+					ts.color = borderColor;
 					ts.font = originalText.font;	
 					ts.fontSize = originalText.fontSize;
 					ts.fontStyle =  originalText.fontStyle; 
@@ -57,7 +56,7 @@ public class TextExtension:MonoBehaviour {
 					
 					switch(i){
 					// Offsets are in local units, with z 0.1 behind the original text.
-					case 0: ts.transform.localPosition = new Vector3(1.0f,-2f,0.1f);break;
+					case 0: ts.transform.localPosition = new Vector3(1.0f,-1f,0.1f);break;
 					case 1: ts.transform.localPosition = new Vector3(1.0f, 1f,0.1f);break;
 					case 2: ts.transform.localPosition = new Vector3(-1f, 1f,0.1f);break;
 					case 3: ts.transform.localPosition = new Vector3(-1f,-1f,0.1f);break;

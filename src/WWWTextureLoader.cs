@@ -33,5 +33,6 @@ public class WWWTextureLoader : MonoBehaviour
         {
             OnLoad(null); 
         }
+        www.Dispose();
     }
 }

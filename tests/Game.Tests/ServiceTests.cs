@@ -75,6 +75,12 @@ public class ServiceTests
 			Assert.DoesNotContain("btnFacebookLogin", loggedIn);
 			Assert.False(Gamelogic.Instance.fader.activeSelf);
 
+			Language english = Localization.Instance.languages.Single(l => l.language == Language.eLanguage.English);
+			english.PreloadTextures = true;
+			english.dictionary.Add(new Language.Word("OPTIONS_flag", "flag", true));
+			game.Do("tap btnLanguage", "tap btnLanguage");
+			Assert.NotNull(english.GetPic("OPTIONS_flag"));
+
 			game.Do("tap btnClose", "wait 2");
 			Hashtable saved = SavedData();
 			Assert.Equal("0", saved["ISE"]);
