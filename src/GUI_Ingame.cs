@@ -387,7 +387,7 @@ public class GUI_Ingame : GUI_Base
 						{
 							animShuffleTutorial.gameObject.SetActive(false);
 
-							GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(true);
+							GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(true);
 							GUI2D.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());
 						}
 
@@ -443,7 +443,7 @@ public class GUI_Ingame : GUI_Base
 						{
 							animHammerTutorial.gameObject.SetActive(false);
 
-							GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(true);
+							GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(true);
 							GUI2D.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());
 						}
 
@@ -495,7 +495,7 @@ public class GUI_Ingame : GUI_Base
 						{
 							animJokerTutorial.gameObject.SetActive(false);
 
-							GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(true);
+							GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(true);
 							GUI2D.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());
 						}
 

@@ -33,7 +33,7 @@ public class GUI_TutorialSimplePopup : GUI_Base
 
 			// Restores the borrowed objects before hiding, so they return to the board at their
 			// old parents, scales and positions.
-			OnDestroy1();
+			RestoreObjects();
 
 			GUI2D.Instance.StartCoroutine(Hide());
 		}
@@ -174,7 +174,7 @@ public class GUI_TutorialSimplePopup : GUI_Base
 	/// Reverses the spotlight. With needToPosition false, positions are kept and only objects
 	/// holding a Number get z set back to 0.
 	/// </summary>
-	public void OnDestroy1(bool needToPosition = true)
+	public void RestoreObjects(bool needToPosition = true)
     {
 	    if(GUI2D.Instance.guiIngame.isShown)GUI2D.Instance.guiIngame.ShowTutorialHand(null);
 

@@ -1323,7 +1323,7 @@ public class GameMode : MonoBehaviour
 		Debug.Log("SetTutorialFixConnection - " + move);
 		if(GUI2D.Instance.guiTutorialSimplePopup.isShown && !GUI2D.Instance.guiTutorialSimplePopup.needOkButton)
 		{
-			GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(false);
+			GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(false);
 			Gamelogic.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());
 		}
 		
@@ -1797,7 +1797,7 @@ public class GameMode : MonoBehaviour
 	{
 		if(GUI2D.Instance.guiTutorialSimplePopup.isShown)
 		{
-			GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(true);
+			GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(true);
 			GUI2D.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());
 		}
 		if(isShuffling)
@@ -1839,7 +1839,7 @@ public class GameMode : MonoBehaviour
 		needToSendScoreAnalitics = false;
 		if(GUI2D.Instance.guiTutorialSimplePopup.isShown)
 		{
-			GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(true);
+			GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(true);
 			GUI2D.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());
 		}
 		if(isShuffling)
@@ -3259,7 +3259,7 @@ public class GameMode : MonoBehaviour
 		
 		if(GUI2D.Instance.guiTutorialSimplePopup.isShown)
 		{
-			GUI2D.Instance.guiTutorialSimplePopup.OnDestroy1(false);
+			GUI2D.Instance.guiTutorialSimplePopup.RestoreObjects(false);
 			Gamelogic.Instance.StartCoroutine(GUI2D.Instance.guiTutorialSimplePopup.Hide());	
 			gui.ShowTutorialHand(null);
 			yield return new WaitForSeconds(0.5f);
