@@ -103,13 +103,13 @@ public class GUI_BuyPowerUp : GUI_Base
 		textTitle.SetText(Localization.Localize("BUYPOWERUP_title"), 13f, 420, 90);
 
 		textShuffleTitle.SetText(Localization.Localize("BUYPOWERUP_shuffle_title"), 9f, 400, 70);
-		textShuffleCount.SetText("x" + 5);
+		textShuffleCount.SetText("x" + GameDatas.IAP_POWERUP_SHUFFLE);
 
 		textHammerTitle.SetText(Localization.Localize("BUYPOWERUP_hammer_title"), 9f, 400, 70);
-		textHammerCount.SetText("x" + 5);
+		textHammerCount.SetText("x" + GameDatas.IAP_POWERUP_HAMMER);
 
 		textJokerTitle.SetText(Localization.Localize("BUYPOWERUP_joker_title"), 9f, 400, 70);
-		textJokerCount.SetText("x" + 5);
+		textJokerCount.SetText("x" + GameDatas.IAP_POWERUP_JOKER);
 
 		// Placeholders stay visible for any pack whose product is not returned by the store.
 		textShufflePrice.SetText("-:--", 7f, 180, 60);

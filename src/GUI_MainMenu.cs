@@ -158,7 +158,7 @@ public class GUI_MainMenu : GUI_Base {
 		
 		if (Gamelogic.isFacebookEnabled) {
 			// Friends are reloaded from Facebook at most once per 600 seconds.
-			if (User.LastFacebookSync.AddSeconds(600) <= DateTime.Now) {
+			if (User.LastFacebookSync.AddSeconds(GameDatas.FB_SYNC_TIME_GAP) <= DateTime.Now) {
 				if (PluginManager.social.IsLoggedIn(eSocialAdapter.Facebook)) {
 					PluginManager.social.LoadFriends(eSocialAdapter.Facebook);
 				}
@@ -190,12 +190,12 @@ public class GUI_MainMenu : GUI_Base {
 		// once, because its flag is set before showing.
 		if (Gamelogic.isFacebookEnabled && User.SessionPlayCount > 0 && User.NeedToChangeLevelOnMainMeinMenu < 0 && !PluginManager.social.IsLoggedIn(eSocialAdapter.Facebook) && Application.internetReachability != NetworkReachability.NotReachable) {
 			bool needToShow = false;
-			if (User.LastUnlockedLevel >= 5 && !User.FacebookNotification1Showed) {
+			if (User.LastUnlockedLevel >= GameDatas.FB_LOGIN_NOTIFICATION_LEVEL_1 && !User.FacebookNotification1Showed) {
 				User.FacebookNotification1Showed = true;
 				needToShow = true;
 			}
 			
-			if (User.LastUnlockedLevel >= 25 && !User.FacebookNotification2Showed) {
+			if (User.LastUnlockedLevel >= GameDatas.FB_LOGIN_NOTIFICATION_LEVEL_2 && !User.FacebookNotification2Showed) {
 				User.FacebookNotification2Showed = true;
 				needToShow = true;
 			}
@@ -509,10 +509,10 @@ public class GUI_MainMenu : GUI_Base {
 	
 		// The lives cap is 5. The bar fill is 1 minus the countdown over 1800 s, so with 900 s
 		// left the bar shows 0.5.
-		if (User.Lives != 5) {
+		if (User.Lives != GameDatas.USER_MAX_LIVES) {
 			textLivesTime.SetText(Util.GetFormattedTime((int)User.GetRechargeCountdown()));
 			
-			t1 = 1f - (float)User.GetRechargeCountdown() / 1800f;
+			t1 = 1f - (float)User.GetRechargeCountdown() / GameDatas.LIVES_RECHARGE_TIME;
 			progressBarLives.material.mainTextureScale = new Vector2(1, t1);
 			progressBarLivesScaler.localScale = new Vector3(t1,1,1);
 		} else {

@@ -86,9 +86,9 @@ public class GUI_NoMoreMoves : GUI_Base {
 		if (this.isShown && !this.finishCalled)
 		{
 			this.actualTime += Gamelogic.DeltaTime;
-			this.SetProgress(10 - this.actualTime, 10);
+			this.SetProgress(GameDatas.NO_MORE_MOVES_TIME - this.actualTime, GameDatas.NO_MORE_MOVES_TIME);
 			
-			if (this.actualTime >= 10f)
+			if (this.actualTime >= GameDatas.NO_MORE_MOVES_TIME)
 			{
 				this.finishCalled = true;
 				Gamelogic.Instance.StartCoroutine(this.OnFinish());

@@ -353,7 +353,7 @@ public class GUI_Results : GUI_Base
         }
 
 		// No between-level ads before level 8 or after the no-ads purchase.
-		if (!User.HasIAP_NoAds && User.LastUnlockedLevel >= 8)
+		if (!User.HasIAP_NoAds && User.LastUnlockedLevel >= GameDatas.FIRST_AD_LEVEL)
 		{
 			Gamelogic.Instance.ShowBetweenLevelsAd();
 		}

@@ -214,7 +214,7 @@ public class GUI_Results_Failed : GUI_Base
 		// Close is allowed just before the ad, so it works while the ad is shown.
 		isShowed = true;
 
-		if (!User.HasIAP_NoAds && User.LastUnlockedLevel >= 8)
+		if (!User.HasIAP_NoAds && User.LastUnlockedLevel >= GameDatas.FIRST_AD_LEVEL)
 		{
 			Gamelogic.Instance.ShowBetweenLevelsAd();
 		}

@@ -584,7 +584,7 @@ public class GameMode : MonoBehaviour
 			return;
 		}
 		
-		if(playerConnection.Count == 6)
+		if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_1)
 		{
 			foreach(Number n in playerConnection)
 			{
@@ -592,7 +592,7 @@ public class GameMode : MonoBehaviour
 			}
 			StartCoroutine(FlashSelectionVisual_Co(Gamelogic.Instance.LongChainIndicatorColorLvl1, 2, 10));
 			GUI2D.Instance.guiIngame.FlashConnectionArc1();
-		}else if(playerConnection.Count == 9) 
+		}else if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_2) 
 		{
 			foreach(Number n in playerConnection)
 			{
@@ -600,7 +600,7 @@ public class GameMode : MonoBehaviour
 			}
 			StartCoroutine(FlashSelectionVisual_Co(Gamelogic.Instance.LongChainIndicatorColorLvl2, 2, 10));
 			GUI2D.Instance.guiIngame.FlashConnectionArc2();
-		}else if(playerConnection.Count == 12)
+		}else if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_3)
 		{
 			foreach(Number n in playerConnection)
 			{
@@ -1537,13 +1537,13 @@ public class GameMode : MonoBehaviour
 										AddConnectionTo(n1, n);
 										
 										//hangok - amig nincs kiertekelve
-										if(playerConnection.Count == 6)
+										if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_1)
 										{
 											SoundManager.Instance.Play(SoundManager.eSfx.LongChain1);	
-										}else if(playerConnection.Count == 9)
+										}else if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_2)
 										{
 											SoundManager.Instance.Play(SoundManager.eSfx.LongChain2);	
-										}else if(playerConnection.Count == 12)
+										}else if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_3)
 										{
 											SoundManager.Instance.Play(SoundManager.eSfx.LongChain3);	
 										}else
@@ -1594,13 +1594,13 @@ public class GameMode : MonoBehaviour
 									}
 									
 									//hangok - amig nincs kiertekelve
-									if(playerConnection.Count == 6)
+									if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_1)
 									{
 										SoundManager.Instance.Play(SoundManager.eSfx.LongChain1);	
-									}else if(playerConnection.Count == 9)
+									}else if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_2)
 									{
 										SoundManager.Instance.Play(SoundManager.eSfx.LongChain2);	
-									}else if(playerConnection.Count == 12)
+									}else if(playerConnection.Count == GameDatas.CONNECTION_BONUS_LENGTH_3)
 									{
 										SoundManager.Instance.Play(SoundManager.eSfx.LongChain3);	
 									}else
@@ -2218,10 +2218,10 @@ public class GameMode : MonoBehaviour
 					}
 				}
 			// Base blaster score is 250, multiplied by 5 during the end-of-level effects.
-			int score = 250;
+			int score = GameDatas.BlasterScore;
 			if(gameOverState == eGameOverState.success)
 			{
-				score = (int)(score * 5);
+				score = (int)(score * GameDatas.GAMEOVER_BLASTER_SCORE_MULTIPLIER);
 			}
 			AddScore(score);
 			gui.ShowScore(score, n.gameObject);
@@ -2348,10 +2348,10 @@ public class GameMode : MonoBehaviour
 		{
 		case eConnectionType.normal:
 			SoundManager.Instance.Play(SoundManager.eSfx.Success);
-			if(length < 6)
+			if(length < GameDatas.CONNECTION_BONUS_LENGTH_1)
 			{
 				SoundManager.Instance.Play(SoundManager.eSfx.ScoreAdd_Low, 0.2f);
-			}else if(length < 9)
+			}else if(length < GameDatas.CONNECTION_BONUS_LENGTH_2)
 			{
 				SoundManager.Instance.Play(SoundManager.eSfx.ScoreAdd_Med, 0.2f);	
 			}else
@@ -2783,7 +2783,7 @@ public class GameMode : MonoBehaviour
 			}
 		}
 		
-		if(connectionLength < 6)
+		if(connectionLength < GameDatas.CONNECTION_BONUS_LENGTH_1)
 		{
 			gui.SetConnectionLength(0);
 			yield break;
@@ -2791,18 +2791,18 @@ public class GameMode : MonoBehaviour
 			
 		yield return new WaitForSeconds(0.2f);
 	
-		if(connectionLength >= 20)
+		if(connectionLength >= GameDatas.CONNECTION_BONUS_LENGTH_4)
 		{
 			gui.AddIngameMessage(GUI_IngameMessage.eType.epic_chain);	
-		}else if(connectionLength >= 12)
+		}else if(connectionLength >= GameDatas.CONNECTION_BONUS_LENGTH_3)
 		{
 			gui.AddIngameMessage(GUI_IngameMessage.eType.long_chain);	
-		}else if(connectionLength >= 9)
+		}else if(connectionLength >= GameDatas.CONNECTION_BONUS_LENGTH_2)
 		{
 			gui.AddIngameMessage(GUI_IngameMessage.eType.medium_chain);	
 		}
 		
-		if(connectionLength >= 12 && goodNumbersToHelper.Count > 0)
+		if(connectionLength >= GameDatas.CONNECTION_BONUS_LENGTH_3 && goodNumbersToHelper.Count > 0)
 		{
 				int idx = Random.Range(0, goodNumbersToHelper.Count);
 			gui.ShowBlasterBirth(goodNumbersToHelper[idx].transform.position, 2, 0);
@@ -2818,7 +2818,7 @@ public class GameMode : MonoBehaviour
 			gui.SetConnectionLength(0, 2);
 		}
 		
-		if(connectionLength >= 9 && goodNumbersToHelper.Count > 0)
+		if(connectionLength >= GameDatas.CONNECTION_BONUS_LENGTH_2 && goodNumbersToHelper.Count > 0)
 		{
 			int idx = Random.Range(0, goodNumbersToHelper.Count);
 			gui.ShowBlasterBirth(goodNumbersToHelper[idx].transform.position, 1, 0);
@@ -2834,7 +2834,7 @@ public class GameMode : MonoBehaviour
 			gui.SetConnectionLength(0, 1);
 		}
 		
-		if(connectionLength >= 6 && goodNumbersToHelper.Count > 0)
+		if(connectionLength >= GameDatas.CONNECTION_BONUS_LENGTH_1 && goodNumbersToHelper.Count > 0)
 		{
 			int idx = Random.Range(0, goodNumbersToHelper.Count);
 			gui.ShowBlasterBirth(goodNumbersToHelper[idx].transform.position, 0, 0);
@@ -3045,7 +3045,7 @@ public class GameMode : MonoBehaviour
 				}
 				n.isPlayedNow = true;
 				fallingItemCount++;
-				int score = 500*fallingItemCount;
+				int score = GameDatas.FallingItemScore*fallingItemCount;
 				AddScore(score);
 				gui.ShowScore(score, n.gameObject);
 				

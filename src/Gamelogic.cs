@@ -539,7 +539,7 @@ public class Gamelogic : MonoBehaviour {
             case eIAP.shufflePowerUpPack:
                 needPopup = false;
                 
-                User.PowerUp_ShuffleCount += 5;
+                User.PowerUp_ShuffleCount += GameDatas.IAP_POWERUP_SHUFFLE;
                 User.SaveData();
 
                 if(GUI2D.Instance.guiBuyPowerUp != null)
@@ -553,7 +553,7 @@ public class Gamelogic : MonoBehaviour {
             case eIAP.hammerPowerUpPack:
                 needPopup = false;
                 
-                User.PowerUp_HammerCount += 5;
+                User.PowerUp_HammerCount += GameDatas.IAP_POWERUP_HAMMER;
                 User.SaveData();
 
                 if(GUI2D.Instance.guiBuyPowerUp != null)
@@ -567,7 +567,7 @@ public class Gamelogic : MonoBehaviour {
             case eIAP.jokerPowerUpPack:
                 needPopup = false;
                 
-                User.PowerUp_JokerCount += 5;
+                User.PowerUp_JokerCount += GameDatas.IAP_POWERUP_JOKER;
                 User.SaveData();
 
                 if(GUI2D.Instance.guiBuyPowerUp != null)
@@ -1080,13 +1080,13 @@ public class Gamelogic : MonoBehaviour {
         // Number of half-hour recharge steps still needed after the one already counting down:
         // with 5 lives as the cap, 2 lives gives 5-2-1 = 2 extra steps, so the notice fires at
         // countdown + 3600 seconds.
-        float diff = 5 - User.Lives - 1;
+        float diff = GameDatas.USER_MAX_LIVES - User.Lives - 1;
 
-        firstNotificationTime += diff * 1800f;
+        firstNotificationTime += diff * GameDatas.LIVES_RECHARGE_TIME;
 
         // A full or unlimited life pool needs no "full lives" notice; zero here suppresses it
         // through the check below.
-        if (User.Lives == 5 || User.HasIAP_RemoveLives)                                             //  Do not do this if lives are maxed 
+        if (User.Lives == GameDatas.USER_MAX_LIVES || User.HasIAP_RemoveLives)                                             //  Do not do this if lives are maxed 
             firstNotificationTime = 0;
 
         if (firstNotificationTime > 0)           

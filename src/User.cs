@@ -46,11 +46,11 @@ public class User
 
 	public static void Reset()
 	{
-		User.Lives = 5;	
+		User.Lives = GameDatas.USER_STARTER_LIVES;	
 		User.LastUnlockedLevel = 0;
-		User.PowerUp_ShuffleCount = 5;
-		User.PowerUp_HammerCount = 4;
-		User.PowerUp_JokerCount = 3;
+		User.PowerUp_ShuffleCount = GameDatas.USER_STARTER_POWERUP_SHUFFLE;
+		User.PowerUp_HammerCount = GameDatas.USER_STARTER_POWERUP_HAMMER;
+		User.PowerUp_JokerCount = GameDatas.USER_STARTER_POWERUP_JOKER;
 		User.LevelStars.Clear();
 		User.LevelScores.Clear();
 		User.HasIAP_RemoveLives = false;
@@ -68,11 +68,11 @@ public class User
 	
 	static void Load(Hashtable data)
 	{
-		User.Lives = data["Liv"] != null ? int.Parse(data["Liv"].ToString()) : 5;
+		User.Lives = data["Liv"] != null ? int.Parse(data["Liv"].ToString()) : GameDatas.USER_STARTER_LIVES;
 		User.LastUnlockedLevel = data["LUL"] != null ? int.Parse(data["LUL"].ToString()) : 0;
-		User.PowerUp_ShuffleCount = data["ISC"] != null ? int.Parse(data["ISC"].ToString()) : 5;
-		User.PowerUp_HammerCount = data["IHC"] != null ? int.Parse(data["IHC"].ToString()) : 4;
-		User.PowerUp_JokerCount = data["IJC"] != null ? int.Parse(data["IJC"].ToString()) : 3;
+		User.PowerUp_ShuffleCount = data["ISC"] != null ? int.Parse(data["ISC"].ToString()) : GameDatas.USER_STARTER_POWERUP_SHUFFLE;
+		User.PowerUp_HammerCount = data["IHC"] != null ? int.Parse(data["IHC"].ToString()) : GameDatas.USER_STARTER_POWERUP_HAMMER;
+		User.PowerUp_JokerCount = data["IJC"] != null ? int.Parse(data["IJC"].ToString()) : GameDatas.USER_STARTER_POWERUP_JOKER;
 		
 		string levelNames = data["LVLS_L"].ToString();
 		string levelValues = data["LVLS_V"].ToString();
@@ -633,10 +633,10 @@ public class User
 		if (HasIAP_RemoveLives || Lives <= 0)
 			return;
 		
-		if (Lives == 5)
+		if (Lives == GameDatas.USER_MAX_LIVES)
 		{
 			//start from 0, enable recharge process
-			rechargeEndTime = DateTime.Now.AddSeconds(30 * 60);
+			rechargeEndTime = DateTime.Now.AddSeconds(GameDatas.LIVES_RECHARGE_TIME);
 		}
 		
 		Lives -= amount;
@@ -648,9 +648,9 @@ public class User
 		if (HasIAP_RemoveLives)
 			return;
 		
-		Lives = System.Math.Min(Lives, 5);
+		Lives = System.Math.Min(Lives, GameDatas.USER_MAX_LIVES);
 		
-		if(Lives < 5 && GetRechargeCountdown() <= 0)
+		if(Lives < GameDatas.USER_MAX_LIVES && GetRechargeCountdown() <= 0)
 		{
 			RecalculateLives();
 		}
@@ -659,7 +659,7 @@ public class User
 	// fast-recharge lives
 	public static void FullRechargeLives()
 	{
-		Lives = 5;
+		Lives = GameDatas.USER_MAX_LIVES;
 		rechargeEndTime = DateTime.Now;
 		SaveData ();
 	}
@@ -672,14 +672,14 @@ public class User
 	
 	public static void RecalculateLives()
 	{
-		while(GetRechargeCountdown() <= 0 && Lives < 5)
+		while(GetRechargeCountdown() <= 0 && Lives < GameDatas.USER_MAX_LIVES)
 		{
 			Lives++;
 			if (GUI2D.Instance != null && GUI2D.Instance.guiMainMenu.isShown)
 			{
 				GUI2D.Instance.guiMainMenu.Refresh();
 			}
-			rechargeEndTime = rechargeEndTime.AddSeconds(30*60);
+			rechargeEndTime = rechargeEndTime.AddSeconds(GameDatas.LIVES_RECHARGE_TIME);
 			SaveData();
 		}
 	}
