@@ -1386,9 +1386,9 @@ public class GUI_Ingame : GUI_Base
 	}
 	IEnumerator ShowIngameMessage(GUI_IngameMessage.eType type)
 	{
-		// The loop message has first-time handling, and only in level mode 0. The tutorial popup
+		// The loop message has first-time handling, and only in general mode. The tutorial popup
 		// appears once, before the loop feature's unlock level.
-		if (type == GUI_IngameMessage.eType.loop && (int)Gamelogic.Instance.gameMode.GetLevelData().mode == 0)
+		if (type == GUI_IngameMessage.eType.loop && Gamelogic.Instance.gameMode.GetLevelData().mode == LevelData.eModeType.general)
 		{
 			if (!User.TutorialLoopShown)
 			{

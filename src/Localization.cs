@@ -70,7 +70,7 @@ public class Language
 	/// </summary>
 	public string GetWord(string key){
 		if(key != null && dict_fast.ContainsKey(key)){
-			if((string)dict_fast[key].val.Trim() == string.Empty && language != Localization.Instance.defaultLanguageId){
+			if(dict_fast[key].val.Trim() == string.Empty && language != Localization.Instance.defaultLanguageId){
 				return Localization.Instance.defaultLanguage.GetWord(key);
 			}
 			return string.Empty + dict_fast[key].val.Replace("\\n","\n");
