@@ -74,8 +74,8 @@ public static class GameScene
 		Nest(failed.textVideoPowerupRemainingTime.transform, failed.goVideoPowerupLock);
 		Nest(failed.goVideoPowerup.transform, failed.goPowerups);
 		Nest(failed.goVideoPowerupLock.transform, failed.goPowerups);
-		gui.p_guiResultsFailed.goLives = Lives(gui.p_guiResultsFailed, 5);
-		gui.p_guiConfirmRestart.goLives = Lives(gui.p_guiConfirmRestart, 5);
+		gui.p_guiResultsFailed.goLives = Lives(gui.p_guiResultsFailed, GameDatas.USER_MAX_LIVES);
+		gui.p_guiConfirmRestart.goLives = Lives(gui.p_guiConfirmRestart, GameDatas.USER_MAX_LIVES);
 		Nest(gui.p_guiConfirmRestart.btnRestart, gui.p_guiConfirmRestart.goRestart);
 		Nest(gui.p_guiNoMoreMoves.btnIAP, gui.p_guiNoMoreMoves.goIAP);
 		Nest(gui.p_guiNoMoreMoves.textIAPReward.transform, gui.p_guiNoMoreMoves.goIAP);
